@@ -71,6 +71,7 @@ namespace ExportListRc
                                   RcNumDate, fileInfo.DESCRIPTION, passport.SECURLEVEL.NAME);
                 }
                 #endregion
+                ExportEDS(file, fileInfo.FILE_NAME);
                 passport.FILES.Add(fileInfo);
             }
             #endregion

@@ -59,5 +59,11 @@ namespace ExportListRc
             }
         }
 
+        //Сохранение паспорта РК
+        public void SaveXml()
+        {
+            using (var writer = new System.IO.StreamWriter(PathXml))
+                new XmlSerializer(typeof(RcPassport)).Serialize(writer, passport);
+        }
     }
 }

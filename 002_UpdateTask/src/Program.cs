@@ -71,7 +71,7 @@ namespace UpdateTask
 			foreach (var i in args)
 			{
 				string key2;
-				if (i[0] == '-' || i[0] == '/')
+				if (i[0] == '-' || i[0] == '/' && Path.DirectorySeparatorChar == '\\')
 				{
 					key = "";
 					key2 = i.ToLower().Substring(1);
@@ -109,7 +109,7 @@ namespace UpdateTask
 			{
 				if (string.IsNullOrEmpty(_workDir))
 				{
-					var workDir = Path.Combine(Path.GetTempPath(), @"EOS\ClientUpdate\" + DateTime.Now.ToString("yyyyMMdd_HHmmss_ffff"));
+					var workDir = Path.Combine(Path.GetTempPath(), "EOS", "ClientUpdate", DateTime.Now.ToString("yyyyMMdd_HHmmss_ffff"));
 					SetWorkDir(workDir);
 				}
 

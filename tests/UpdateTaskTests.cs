@@ -28,9 +28,9 @@ namespace Tests
 			}
 		}
 
-		// Ключ экземпляра Delo, модуль обновления клиента из двух частей (пишет свои аргументы и файлы рядом в trace.txt),
-		// второй модуль того же ПО и модуль другого ПО; возвращает рабочую папку
-		static string Setup()
+		// Ключ экземпляра Delo, модуль обновления клиента из двух частей (пишет свои аргументы и файлы рядом в trace.txt
+		// и выходит с кодом exitCode), второй модуль того же ПО и модуль другого ПО; возвращает рабочую папку
+		static string Setup(int exitCode = 0)
 		{
 			var key = Directory.CreateDirectory(Path.Combine(Dir, "registry/LocalMachine/software/eos/update/delo")).FullName;
 			File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name='DbProvider' type='string'>Npgsql</value>" +
@@ -38,8 +38,8 @@ namespace Tests
 			var module = Path.Combine(Dir, "ClientUpdate.exe");
 			var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
 				new CompilerParameters { GenerateExecutable = true, OutputAssembly = module },
-				@"class M { static void Main(string[] a) { System.IO.File.WriteAllText(@""" + Path.Combine(Dir, "trace.txt") +
-				@""", string.Join("" "", a) + ""|"" + string.Join("","", System.IO.Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory))); } }");
+				@"class M { static int Main(string[] a) { System.IO.File.WriteAllText(@""" + Path.Combine(Dir, "trace.txt") +
+				@""", string.Join("" "", a) + ""|"" + string.Join("","", System.IO.Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory))); return " + exitCode + "; } }");
 			Assert.Empty(compiled.Errors);
 			var bytes = File.ReadAllBytes(module);
 			using (var cn = new NpgsqlConnection("Host=localhost;Username=delo_0;Password=<delo-password>"))
@@ -96,6 +96,14 @@ namespace Tests
 			Assert.Equal("-instance Delo -workdir " + work, trace[0]);
 			Assert.Equal(new[] { "ClientUpdate.exe", "data.bin" }, trace[1].Split(',').Select(Path.GetFileName).OrderBy(name => name));
 			Assert.False(Directory.Exists(Path.Combine(work, "Download")));
+		}
+
+		[Fact]
+		public void ClientUpdateFailureIsError()
+		{
+			string output;
+			Assert.Equal(1, Run("-restarted -instance Delo -workdir " + Setup(3), out output));
+			Assert.Contains("Ошибка: Обновление клиента завершилось с кодом 3", output);
 		}
 
 		[Fact]

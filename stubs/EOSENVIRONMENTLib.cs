@@ -24,9 +24,10 @@ namespace EOSENVIRONMENTLib
 			using (var stream = File.OpenRead(data))
 				cards = (Cards)new XmlSerializer(typeof(Cards)).Deserialize(stream);
 			var rc = cards.Items.FirstOrDefault(item => item.Kind == kind && item.Isn == isn) ?? new Rc();
+			var folder = Path.GetDirectoryName(Path.GetFullPath(data));
 			foreach (var file in rc.Files)
 			{
-				var source = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(data)), file.Name);
+				var source = Path.Combine(folder, file.Name);
 				file.Contents = File.Exists(source) ? new Contents { Source = source } : (object)DBNull.Value;
 			}
 			return rc;

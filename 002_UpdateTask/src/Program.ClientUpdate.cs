@@ -13,9 +13,7 @@ namespace UpdateTask
 			if (!File.Exists(_startModulePath))
 				throw new Exception(string.Format(Resources.FileNotFound, _startModulePath));
 			ChangeStatus(@"Запуск обновления клиента ""{0}""", _startModulePath);
-			using (var process = ProcessHelper.StartProcess(_startModulePath,
-				string.Format(@"-instance {0} -workdir ""{1}""", _instance, _workDir) +
-				(string.IsNullOrEmpty(_pipeName) ? "" : string.Format(@" -pipe ""{0}""", _pipeName))))
+			using (var process = ProcessHelper.StartProcess(_startModulePath, InstanceArguments()))
 			{
 				process.WaitForExit();
 				if (process.ExitCode != 0)

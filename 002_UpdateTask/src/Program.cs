@@ -155,10 +155,16 @@ namespace UpdateTask
 				File.Copy(sourceFileName, destFileName);
 			}
 			ProcessHelper.StartProcess(Path.Combine(folderPath, Path.GetFileName(Assembly.GetEntryAssembly().Location)),
-				string.Format(@"-restarted -instance {0} -workdir ""{1}""", _instance, _workDir) +
-				(string.IsNullOrEmpty(_pipeName) ? "" : string.Format(@" -pipe ""{0}""", _pipeName)) +
+				"-restarted " + InstanceArguments() +
 				(_pauseOnExit ? " -pause" : "")
 			);
+		}
+
+		//Аргументы экземпляра для перезапущенной программы и для обновления клиента
+		static string InstanceArguments()
+		{
+			return string.Format(@"-instance {0} -workdir ""{1}""", _instance, _workDir) +
+				(string.IsNullOrEmpty(_pipeName) ? "" : string.Format(@" -pipe ""{0}""", _pipeName));
 		}
 
 		static void Update()

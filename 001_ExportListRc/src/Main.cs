@@ -44,8 +44,8 @@ namespace ExportListRc
 			{
 				if (isn.Trim() == "")
 					continue;
-				var rc = new ExportRc(int.Parse(isn), kind);
-				if (rc.RcNumDate == null)
+				var rc = int.TryParse(isn, out var number) ? new ExportRc(number, kind) : null;
+				if (rc?.RcNumDate == null)
 				{
 					LOG.Write("РК (ISN = {0}) не найдена", isn.Trim());
 					continue;

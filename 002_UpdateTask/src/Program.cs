@@ -202,6 +202,7 @@ namespace UpdateTask
 			_dbProvider = instanceKey.GetValue("DbProvider") as string;
 			_dbServer = instanceKey.GetValue("DbServer") as string;
 			_dbOwner = instanceKey.GetValue("DbOwner") as string;
+			instanceKey.Close();
 		}
 
 		static void Download(string saveDir)

@@ -8,10 +8,10 @@ namespace ExportListRc
     {
         private void ExportEDS(dynamic file, string filename)
         {
-            foreach (dynamic rc in file.EDS)
+            foreach (dynamic eds in file.EDS)
             {
-                string filepath = string.Format(@"{0}.{1}.eds", filename, rc.Isn);
-                rc.SaveToFile(Path.Combine(PathRcFull, filepath));
+                string filepath = string.Format(@"{0}.{1}.eds", filename, eds.Isn);
+                eds.SaveToFile(Path.Combine(PathRcFull, filepath));
             }
         }
     }

@@ -41,7 +41,7 @@ namespace UpdateTask
 		{
 			try
 			{
-				LoadCmdParamS(args);
+				LoadCmdParams(args);
 				if (_showHelp)
 				{
 					Console.WriteLine(Resources.Usages);
@@ -63,41 +63,41 @@ namespace UpdateTask
 			}
 		}
 
-		static void LoadCmdParamS(string[] args)
+		static void LoadCmdParams(string[] args)
 		{
 			var key = "";
 			if (args == null)
 				return;
-			foreach (var i in args)
+			foreach (var arg in args)
 			{
-				string key2;
-				if (i[0] == '-' || i[0] == '/' && Path.DirectorySeparatorChar == '\\')
+				string argKey;
+				if (arg[0] == '-' || arg[0] == '/' && Path.DirectorySeparatorChar == '\\')
 				{
 					key = "";
-					key2 = i.ToLower().Substring(1);
+					argKey = arg.ToLower().Substring(1);
 				}
 				else
-					key2 = "";
-				if (key == "" && key2 == "")
+					argKey = "";
+				if (key == "" && argKey == "")
 				{
 					_showHelp = true;
 				}
-				if (key2 == "restarted")
+				if (argKey == "restarted")
 					_restarted = true;
-				if (key2 == "pause")
+				if (argKey == "pause")
 					_pauseOnExit = true;
-				if (key2 == "help" || key2 == "?")
+				if (argKey == "help" || argKey == "?")
 					_showHelp = true;
 				if (key == "instance")
-					_instance = i;
+					_instance = arg;
 				if (key == "pipe")
-					_pipeName = i;
+					_pipeName = arg;
 				if (key == "workdir")
 				{
-					SetWorkDir(i);
+					SetWorkDir(arg);
 				}
-				if (!string.IsNullOrEmpty(key2))
-					key = key2;
+				if (!string.IsNullOrEmpty(argKey))
+					key = argKey;
 			}
 		}
 
